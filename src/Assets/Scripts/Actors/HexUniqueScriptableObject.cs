@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace SOLNEVO
+{
+    public class HexUniqueScriptableObject : ScriptableObject
+    {
+        [SerializeField] private ulong _uid;
+
+        public ulong Uid => _uid;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace SOLNEVO
+{
+    [CreateAssetMenu(menuName = "Hex/Castle")]
+    public class HexCastle : ScriptableObject
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace SOLNEVO
+{
+	public enum CharacterEmotion
+	{
+		Default,
+	}
+}

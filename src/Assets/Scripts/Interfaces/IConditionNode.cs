@@ -1,0 +1,7 @@
+namespace SOLNEVO
+{
+	public interface IConditionNode
+	{
+		bool Evaluate(IActionContext context);
+	}
+}

@@ -1,0 +1,7 @@
+namespace SOLNEVO
+{
+	public interface IEventManager
+	{
+		T Get<T>() where T : class;
+	}
+}

@@ -1,0 +1,8 @@
+namespace SOLNEVO
+{
+	public interface IEventReceiver
+	{
+		void AddEvents();
+		void RemoveEvents();
+	}
+}

@@ -1,0 +1,7 @@
+namespace SOLNEVO
+{
+	public interface IFlowNode
+	{
+		void Execute(IActionContext context);
+	}
+}

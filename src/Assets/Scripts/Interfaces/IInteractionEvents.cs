@@ -1,0 +1,8 @@
+namespace SOLNEVO
+{
+    public interface IInteractionEvents
+    {
+		event OnMessageEvent OnMessage;
+        event OnDialogEvent OnDialog;
+	}
+}

@@ -1,0 +1,7 @@
+namespace SOLNEVO
+{
+    public interface IMapDataEvents
+    {
+        event OnRefreshObstacleMaskEvent OnRefreshObstacleMask;
+	}
+}

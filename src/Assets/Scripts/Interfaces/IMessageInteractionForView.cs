@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace SOLNEVO
+{
+	public interface IMessageInteractionForView
+	{
+		string Text { get; }
+	}
+}

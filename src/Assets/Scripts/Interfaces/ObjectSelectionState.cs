@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace SOLNEVO
+{
+	public enum ObjectSelectionState
+	{
+		None,
+		Reachable,
+		Hovered,
+	}
+}

@@ -1,0 +1,4 @@
+namespace SOLNEVO
+{
+	public delegate void OnEntitySetActiveEvent(ulong id, bool active);
+}

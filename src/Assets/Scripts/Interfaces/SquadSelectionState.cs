@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace SOLNEVO
+{
+	public enum SquadSelectionState
+	{
+		None,
+		Enemy,
+		AttackableEnemy,
+		Hovered,
+		HoveredEnemy,
+		Selected,
+	}
+}

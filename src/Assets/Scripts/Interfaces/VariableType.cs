@@ -1,0 +1,9 @@
+namespace SOLNEVO
+{
+	public enum VariableType
+	{
+		Bool,
+		Int,
+		Unknown,
+	}
+}

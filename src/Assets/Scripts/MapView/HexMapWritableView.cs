@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace SOLNEVO
+{
+    [ExecuteAlways]
+    public class HexMapWritableView : HexMapView
+    {
+
+    }
+}
