@@ -14,7 +14,7 @@ namespace SOLNEVO
         private static bool[] _currentTilesData = new bool[6];
         private static bool[] _tilesData = new bool[6];
 
-        public static List<(Vector2Int, int)> FindPath(Vector2Int oddStart, Vector2Int oddEnd, bool[] obstacleMask, byte[] movementCostMask,
+        public static List<(Vector2Int pos, int cost)> FindPath(Vector2Int oddStart, Vector2Int oddEnd, bool[] obstacleMask, byte[] movementCostMask,
             int[] interactionMask, Vector2Int mapSize, List<Vector2Int> obstaclesToIgnore = null)
         {
             if (oddEnd.x < 0 || oddEnd.y < 0 || oddEnd.x >= mapSize.x || oddEnd.y >= mapSize.y)

@@ -15,7 +15,7 @@ namespace SOLNEVO.Strategic
         HexContent GetContent(Vector2Int position);
         void GetAllSquads(ulong id, List<ICreatureSquadModelForView> resultSquads);
 
-        (IReadOnlyList<(Vector2Int, int)>, int) GetHeroPath(ulong id, Vector2Int target);
+        (IReadOnlyList<(Vector2Int position, int cost)> path, int cost) GetHeroPath(ulong id, Vector2Int target);
         void GetReachableByHeroArea(ulong id, List<Vector2Int> resultPositions);
         IHeroModelForView GetAnyHero();
         IHeroModelForView TrySelectHero(Vector2Int position);

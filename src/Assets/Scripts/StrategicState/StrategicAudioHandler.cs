@@ -1,5 +1,4 @@
 using DG.Tweening;
-using SOLNEVO.Buildings;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,5 @@
 using System.Collections;
+using SOLNEVO;
 using UnityEngine;
 
 [RequireComponent(typeof(ParticleSystem))]

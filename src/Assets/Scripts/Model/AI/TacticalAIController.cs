@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Savefile;
+using static SOLNEVO.Savefile;
 
 namespace SOLNEVO.Tactical {
     public class TacticalAIController : AIController {

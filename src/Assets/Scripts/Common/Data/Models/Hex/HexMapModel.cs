@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Game.Hero;
-using Game.Hex.Model;
 using UnityEngine;
 using UnityEngine.Serialization;
 

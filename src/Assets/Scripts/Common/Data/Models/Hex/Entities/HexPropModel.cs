@@ -1,4 +1,3 @@
-using Game.Hex.Model;
 using UnityEngine;
 using UnityEngine.Scripting.APIUpdating;
 

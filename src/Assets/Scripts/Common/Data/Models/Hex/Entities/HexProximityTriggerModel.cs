@@ -1,5 +1,4 @@
 using System;
-using Game.Interactions.Trigger;
 using UnityEngine;
 
 namespace SOLNEVO

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Game.Hero;
 using UnityEngine;
 using UnityEngine.Scripting.APIUpdating;
 
