@@ -1155,6 +1155,17 @@ namespace SOLNEVO.Tactical
             });
         }
 
+        public bool MoveAndAttackSquadsMelee(Dictionary<ulong, Vector2Int> targets, ulong targetId)
+        {
+            return CreateAndExecuteTurn(turn =>
+            {
+                turn.Push(new MoveSquadsCommand(targets));
+                turn.Push(new MeleeAttackSquadsCommand(targets.First().Key, targetId));
+                turn.Push(new TryToEndTurnCommand());
+                turn.Push(new TryToEndBattleCommand());
+            });
+        }
+
         public bool AttackSquadsRanged(ulong id, ulong targetId)
         {
             return CreateAndExecuteTurn(turn =>

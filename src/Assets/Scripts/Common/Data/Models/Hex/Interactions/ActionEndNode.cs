@@ -1,0 +1,9 @@
+using System;
+
+namespace SOLNEVO
+{
+    [Serializable]
+    public class ActionEndNode : BaseNode
+    {
+    }
+}

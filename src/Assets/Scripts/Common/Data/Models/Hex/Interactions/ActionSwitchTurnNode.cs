@@ -1,0 +1,16 @@
+using System;
+using UnityEngine;
+
+namespace SOLNEVO
+{
+    [Serializable]
+    public class ActionSwitchTurnNode : BaseNode, IFlowNode, ICommandFlowNode
+    {
+        [SerializeField] private string _outputPort;
+
+        public void Execute(IActionContext context)
+        {
+            context.Graph.CurrentNodeGuid = context.Graph.GetConnectedNodeGuid(_outputPort);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SOLNEVO
+{
+	public interface IBattleMessageWindow
+	{
+		void Skip();
+	}
+}

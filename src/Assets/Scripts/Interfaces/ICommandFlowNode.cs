@@ -1,0 +1,6 @@
+namespace SOLNEVO
+{
+	public interface ICommandFlowNode
+	{
+	}
+}

@@ -1,0 +1,4 @@
+namespace SOLNEVO
+{
+	public delegate void OnStartDayEvent(int day);
+}

@@ -1,0 +1,4 @@
+namespace SOLNEVO
+{
+	public delegate void OnUpdateFogOfWarEvent(bool[] mask, UnityEngine.Vector2Int size);
+}

@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using SOLNEVO.Strategic;
+using SOLNEVO.Tactical;
+using UnityEngine;
+
+namespace SOLNEVO
+{
+    public class GameClient : MonoBehaviour
+    {
+        private const string SAVE_FILE = "save.json";
+        private static GameClient _instance;
+
+        [SerializeField] private Canvas _canvas;
+        [SerializeField] private StrategicGameMediator _strategicMediator;
+        [SerializeField] private TacticalGameMediator _tacticalMediator;
+
+        private Savefile _savefile;
+        private HexMap _map;
+
+        public static GameClient Instance => _instance;
+        public Canvas Canvas => _canvas;
+
+        private static string SavePath => Path.Combine(Application.persistentDataPath, SAVE_FILE);
+
+        private void Awake()
+        {
+            _instance = this;
+        }
+
+        public bool IsInitialized()
+        {
+            return _savefile != null;
+        }
+
+        public bool IsOnStrategicMap()
+        {
+            return _savefile == null || _savefile.IsStrategicMap;
+        }
+
+        public HexMap GetHexMap()
+        {
+            return _map;
+        }
+
+        public bool IsSaveExist()
+        {
+            return File.Exists(SavePath);
+        }
+
+        public void InitializeWithMap(HexMap map)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Save()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Load()
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
