@@ -50,17 +50,27 @@ namespace SOLNEVO
 
         public void InitializeWithMap(HexMap map)
         {
-            throw new NotImplementedException();
+            _map = Instantiate(map);
+            _savefile = new Savefile(_map);
+            _strategicMediator.SetViewActive(true);
+            _strategicMediator.Initialize(_savefile, _map);
+            _strategicMediator.StartGame();
         }
 
         public void Save()
         {
-            throw new NotImplementedException();
+            File.WriteAllText(SavePath, JsonUtility.ToJson(_savefile));
         }
 
         public void Load()
         {
-            throw new NotImplementedException();
+            _savefile = JsonUtility.FromJson<Savefile>(File.ReadAllText(SavePath));
+            _map = ScriptableObject.CreateInstance<HexMap>();
+            _map.Initialize(_savefile.StrategicMap.Map);
+            _savefile.Initialize();
+            _strategicMediator.SetViewActive(true);
+            _strategicMediator.Initialize(_savefile, _map);
+            _strategicMediator.ContinueGame();
         }
     }
 }

@@ -157,6 +157,8 @@ namespace UnityEngine.Localization
     public class LocalizedString
     {
         private string text = "";
+        public LocalizedString() { }
+        public LocalizedString(string tableReference, string entryReference) => text = entryReference;
         public IList<object> Arguments { get; set; }
         public string GetLocalizedString(params object[] arguments)
         {

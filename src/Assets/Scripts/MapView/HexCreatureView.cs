@@ -1,10 +1,11 @@
-using System;
 using UnityEngine;
 
 namespace SOLNEVO
 {
     public class HexCreatureView : HexEntityView
     {
-        public override Bounds Bounds => throw new NotImplementedException();
+        [SerializeField] private SpriteRenderer _renderer;
+
+        public override Bounds Bounds => SpriteHelper.GetBounds(_renderer);
     }
 }

@@ -1,18 +1,37 @@
-using System;
 using UnityEngine;
 
 namespace SOLNEVO
 {
     public class HexObjectView : HexEntityView
     {
-        public override Bounds Bounds => throw new NotImplementedException();
+        private SpriteRenderer _renderer;
+
+        public override Bounds Bounds => SpriteHelper.GetBounds(_renderer);
+
+        private void Awake() {
+            _renderer = gameObject.AddComponent<SpriteRenderer>();
+            _renderer.sortingOrder = SortingOrder.ENTITY;
+            _renderer.sharedMaterial = HexMaterials.Instance.ObjectMaterial;
+        }
 
         public override void Refresh(HexMapView mapView) {
-            throw new NotImplementedException();
+            base.Refresh(mapView);
+            HexEntityModel model = mapView.Map.Model.GetEntity(_id);
+            _renderer.sprite = HexDatabase.Instance.GetObject(_uid).GetSprite(mapView.TerrainView.GetTerrain(model.Position));
         }
 
         public void SetSelectionState(ObjectSelectionState state) {
-            throw new NotImplementedException();
+            switch (state) {
+            case ObjectSelectionState.Reachable:
+                _renderer.sharedMaterial = HexMaterials.Instance.ObjectReachableMaterial;
+                break;
+            case ObjectSelectionState.Hovered:
+                _renderer.sharedMaterial = HexMaterials.Instance.ObjectHoveredMaterial;
+                break;
+            default:
+                _renderer.sharedMaterial = HexMaterials.Instance.ObjectMaterial;
+                break;
+            }
         }
     }
 }

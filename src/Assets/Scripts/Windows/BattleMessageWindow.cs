@@ -1,4 +1,4 @@
-using System;
+using DG.Tweening;
 using TMPro;
 using UnityEngine;
 
@@ -17,14 +17,21 @@ namespace SOLNEVO
 		[SerializeField] private TMP_Text _text;
 		[SerializeField] private string[] _messages;
 
+		private Tween _timer;
+
 		public static IBattleMessageWindow Create(Transform parent, Message message, float seconds)
 		{
-			throw new NotImplementedException();
+			var window = Instantiate(Resources.Load<GameObject>("Windows/BattleMessageWindow"), parent).GetComponent<BattleMessageWindow>();
+			window._text.text = window._messages[(int)message];
+			window._timer = DOVirtual.DelayedCall(seconds, window.Skip, false);
+			return window;
 		}
 
 		public void Skip()
 		{
-			throw new NotImplementedException();
+			if (this == null) return;
+			_timer.Kill();
+			Destroy(gameObject);
 		}
 	}
 }

@@ -1,11 +1,18 @@
-using System;
 using System.Collections.Generic;
+using System.Linq;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace SOLNEVO.Strategic
 {
     public class CreatureSquadBarIcon : MonoBehaviour
     {
+        [SerializeField] private Image _icon;
+        [SerializeField] private Image _health;
+        [SerializeField] private TMP_Text _count;
+        [SerializeField] private Color _enemyColor = new Color(1f, 0.5f, 0.5f);
+
         public void SetActive(bool active)
         {
             gameObject.SetActive(active);
@@ -13,7 +20,10 @@ namespace SOLNEVO.Strategic
 
         public void Refresh(List<ICreatureSquadModelForView> squads, bool isSelf)
         {
-            throw new NotImplementedException();
+            _icon.sprite = HexDatabase.Instance.GetCreature(squads[0].Uid).Icon;
+            _icon.color = isSelf ? Color.white : _enemyColor;
+            _health.fillAmount = squads.Sum(s => s.Health) / squads.Sum(s => s.MaxHealth);
+            _count.text = squads.Sum(s => s.AliveUnitCount).ToString();
         }
     }
 }
