@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using SOLNEVO.Strategic;
 using SOLNEVO.Tactical;
 using UnityEngine;
@@ -17,6 +19,8 @@ namespace SOLNEVO
 
         private Savefile _savefile;
         private HexMap _map;
+        private TacticalAIWrapper _ai;
+        private Action<BattleData> _battleCallback;
 
         public static GameClient Instance => _instance;
         public Canvas Canvas => _canvas;
@@ -26,6 +30,12 @@ namespace SOLNEVO
         private void Awake()
         {
             _instance = this;
+        }
+
+        private void Start()
+        {
+            StrategicGameMediator.Instance.EventManager.Get<IStrategicEvents>().OnStartBattle += OnStartBattle;
+            _tacticalMediator.EventManager.Get<ITacticalEvents>().OnEndBattle += OnEndBattle;
         }
 
         public bool IsInitialized()
@@ -71,6 +81,42 @@ namespace SOLNEVO
             _strategicMediator.SetViewActive(true);
             _strategicMediator.Initialize(_savefile, _map);
             _strategicMediator.ContinueGame();
+        }
+
+        private void OnStartBattle(HexMap map, ulong heroId, ulong enemyId, HexCreatureSquadModel[] enemySquads, bool canRetry, Player beginer, Action<BattleData> callback)
+        {
+            var hero = (HexHeroModel)_savefile.StrategicMap.Map.GetEntity(heroId);
+            var battleMap = Instantiate(map);
+            _battleCallback = callback;
+            _savefile.StartBattle(battleMap);
+            _strategicMediator.SetViewActive(false);
+            _tacticalMediator.SetViewActive(true);
+            _tacticalMediator.Initialize(_savefile, battleMap);
+            _ai = _tacticalMediator.gameObject.AddComponent<TacticalAIWrapper>();
+            _ai.Initialize(_savefile.TacticalMap, Player.Blue);
+            _tacticalMediator.StartGame(_savefile.GetHeroData(hero).Squads.ToArray(), enemySquads, beginer);
+        }
+
+        private void OnEndBattle(Player winner)
+        {
+            var map = _savefile.TacticalMap.Map;
+            var survivors = map.GetEnumerable<HexCreatureSquadModel>().Where(s => s.Player == _tacticalMediator.SelfPlayer && s.ParentSquadId == 0).Select(parent =>
+            {
+                var group = new List<HexCreatureSquadModel>();
+                SquadHelper.GetAllSquads(parent.Id, map, group);
+                var squad = new HexCreatureSquadModel(parent.Uid, 0, Vector2Int.zero, parent.Player, 0, parent.MaxHealth / parent.Units.Count);
+                squad.Units.AddRange(group.SelectMany(s => s.Units).Where(u => u.Health > 0));
+                return squad;
+            }).ToList();
+            Destroy(_ai);
+            FadeView.Instance.FadeOut(0.5f, 1f, true, () =>
+            {
+                _savefile.EndBattle();
+                _tacticalMediator.SetViewActive(false);
+                _strategicMediator.SetViewActive(true);
+                _battleCallback(new BattleData(winner, survivors));
+                FadeView.Instance.FadeIn(0.5f);
+            });
         }
     }
 }

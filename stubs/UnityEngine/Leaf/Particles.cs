@@ -135,6 +135,7 @@ namespace UnityEngine
             public bool enabled { get => _v.G(false); set => _v.S(value); }
             public ParticleSystemAnimationMode mode { get => _v.G(ParticleSystemAnimationMode.Grid); set => _v.S(value); }
             public int spriteCount => _sprites.Count;
+            public Sprite GetSprite(int index) => _sprites[index];
             public void AddSprite(Sprite sprite) => _sprites.Add(sprite);
             public void RemoveSprite(int index) => _sprites.RemoveAt(index);
         }

@@ -99,6 +99,7 @@ namespace SOLNEVO.Tactical
 			events.OnCreatureSquadsCreate -= OnCreatureSquadsCreate;
 			events.OnCreatureSquadsMove -= OnCreatureSquadsMove;
 			events.OnCreatureSquadsRegroup -= OnCreatureSquadsRegroup;
+			events.OnCreatureSquadsStartAttack -= OnCreatureSquadsStartAttack;
 			events.OnCreatureSquadsAttackMelee -= OnCreatureSquadsAttackMelee;
 			events.OnCreatureSquadsAttackRanged -= OnCreatureSquadsAttackRanged;
 			events.OnCreatureSquadsSurrender -= OnCreatureSquadsSurrender;
@@ -333,7 +334,12 @@ namespace SOLNEVO.Tactical
 		private void RemoveInteractionEvents()
 		{
 			ITacticalEvents events = TacticalGameMediator.Instance.EventManager.Get<ITacticalEvents>();
+			events.OnStartTurn -= OnStartTurn;
 			events.OnEndBattle -= OnEndBattle;
+			
+			IInteractionEvents interactionEvents = TacticalGameMediator.Instance.EventManager.Get<IInteractionEvents>();
+			interactionEvents.OnMessage -= OnMessage;
+			interactionEvents.OnDialog -= OnDialog;
 		}
 		
 		private void OnStartTurn(Player player)

@@ -786,7 +786,7 @@ namespace SOLNEVO.Tactical
                     PushSubCommand(new DamageSquadsCommand(tpl.Value, damage));
                 }
 
-                context.EventManager.Get<TacticalEvents>().CallOnCreatureSquadsStartAttack(targetSquadDict.First().Value.Select(s => s.Id).ToList());
+                context.EventManager.Get<TacticalEvents>().CallOnCreatureSquadsStartAttack(targetSquadDict.Values.Take(1).SelectMany(l => l).Select(s => s.Id).ToList());
 
                 return CommandResult.Complete;
             }
