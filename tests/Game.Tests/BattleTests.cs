@@ -104,15 +104,6 @@ public class BattleTests
         MainScene.Boot();
         Messages.Clear();
         Windows.Clear();
-        foreach (var name in new[] { "Creatures/Swordsman", "Creatures/Archer", "Creatures/Knight" })
-        {
-            var creature = Resources.Load<HexCreature>(name);
-            foreach (var b in new[] { creature.SelfTacticalBanerPrefab, creature.EnemyTacticalBanerPrefab })
-            {
-                TestData.Set(b, ("_healthBar", new GameObject("hb").transform), ("_actionIcon", new GameObject("ai")));
-                b.GetComponent<SpriteRenderer>().sprite = null;
-            }
-        }
         MainScene.Click("PlayButton");
         Step(120);
         setUp?.Invoke(Hero);

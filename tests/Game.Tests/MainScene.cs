@@ -23,6 +23,7 @@ static class MainScene
         foreach (var type in typeof(HexDatabase).Assembly.GetTypes())
             if (typeof(ScriptableObject).IsAssignableFrom(type) && type.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic) is FieldInfo f)
                 f.SetValue(null, null);
+        typeof(ClickCooldown).GetField("_lastClickFrame", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1000);
         ((HashSet<string>)typeof(InputLock).GetField("_locks", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         Console.SetOut(_log = new StringWriter());
         EngineLoop.ResourcesRoot = FindResources();
@@ -56,7 +57,7 @@ static class MainScene
     }
 
     public static bool IsPlaying(AudioPreset preset) =>
-        AudioHandler.Instance.GetComponentsInChildren<AudioSource>().Any(s => s.isPlaying && preset.Clips.Contains(s.clip));
+        Object.FindObjectsOfType<AudioSource>().Any(s => s.isPlaying && preset.Clips.Contains(s.clip));
 
     private static string FindResources([CallerFilePath] string source = "")
     {

@@ -78,6 +78,8 @@ namespace SOLNEVO
             _map = ScriptableObject.CreateInstance<HexMap>();
             _map.Initialize(_savefile.StrategicMap.Map);
             _savefile.Initialize();
+            // Off first: a load during a game must not subscribe the views twice.
+            _strategicMediator.SetViewActive(false);
             _strategicMediator.SetViewActive(true);
             _strategicMediator.Initialize(_savefile, _map);
             _strategicMediator.ContinueGame();
