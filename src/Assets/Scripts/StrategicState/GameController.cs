@@ -331,7 +331,7 @@ namespace HexPuzzle
             protected override CommandResult ExecuteBeforeChilds(IContext context)
             {
                 // A stop, a missed step or steps run out end the walk here.
-                if ( _hero.Position != _from || _hero.StepsLeft < _cost)
+                if (_hero.StopRequested || _hero.Position != _from || _hero.StepsLeft < _cost)
                 {
                     return CommandResult.Complete;
                 }
