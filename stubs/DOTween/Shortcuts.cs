@@ -15,7 +15,7 @@ namespace DG.Tweening
             => new Tweener(null, duration, null, e => onVirtualUpdate(from + (to - from) * e));
 
         public static Tween DelayedCall(float delay, Action callback, bool ignoreTimeScale = true)
-            => new Tweener(null, delay, null, null) { _onComplete = callback, _unscaled = ignoreTimeScale };
+            => new Tweener(null, delay, null, null) { _onComplete = callback };
     }
 
     public static class ShortcutExtensions
@@ -48,11 +48,8 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
-        {
-            t._unscaled = isIndependentUpdate;
-            return t;
-        }
+        // No time scale here: unscaled time is game time.
+        public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween => t;
 
         public static T OnComplete<T>(this T t, Action action) where T : Tween
         {

@@ -10,7 +10,6 @@ namespace DG.Tweening
     {
         internal object _target;
         internal float _delay;
-        internal bool _unscaled;
         internal Action _onComplete;
         internal Sequence _parent;
         private double _time;

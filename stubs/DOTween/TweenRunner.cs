@@ -32,7 +32,7 @@ namespace DG.Tweening
             for (int i = 0, count = _tweens.Count; i < count; i++)
             {
                 Tween t = _tweens[i];
-                if (t._parent == null) t.Step(t._unscaled ? Time.unscaledDeltaTime : Time.deltaTime);
+                if (t._parent == null) t.Step(Time.deltaTime);
             }
             _tweens.RemoveAll(t => t._parent != null || !t.IsActive());
         }

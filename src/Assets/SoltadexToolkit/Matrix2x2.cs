@@ -1,15 +1,13 @@
-using System;
 using UnityEngine;
 
 namespace SOLNEVO
 {
-    [Serializable]
     public struct Matrix2x2
     {
-        [SerializeField] private float _m00;
-        [SerializeField] private float _m01;
-        [SerializeField] private float _m10;
-        [SerializeField] private float _m11;
+        private float _m00;
+        private float _m01;
+        private float _m10;
+        private float _m11;
 
         public Matrix2x2(float m00, float m01, float m10, float m11)
         {

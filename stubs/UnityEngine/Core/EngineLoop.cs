@@ -99,22 +99,20 @@ namespace UnityEngine
         internal static double _time;
 
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float time => (float)_time;
         public static int frameCount { get; private set; }
 
         internal static void Advance(float dt)
         {
-            unscaledDeltaTime = dt;
             deltaTime = dt;
-            _time += deltaTime;
+            _time += dt;
             frameCount++;
         }
 
         internal static void Reset()
         {
             _time = 0;
-            deltaTime = unscaledDeltaTime = 0;
+            deltaTime = 0;
             frameCount = 0;
         }
     }
@@ -148,17 +146,10 @@ namespace UnityEngine
 
     public static class PlayerPrefs
     {
-        private static readonly Dictionary<string, object> _values = new();
+        private static readonly Dictionary<string, float> _values = new();
 
-        public static float GetFloat(string key, float defaultValue = 0) => _values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-        public static int GetInt(string key, int defaultValue = 0) => _values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => _values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
+        public static float GetFloat(string key, float defaultValue = 0) => _values.TryGetValue(key, out var v) ? v : defaultValue;
         public static void SetFloat(string key, float value) => _values[key] = value;
-        public static void SetInt(string key, int value) => _values[key] = value;
-        public static void SetString(string key, string value) => _values[key] = value;
-        public static bool HasKey(string key) => _values.ContainsKey(key);
-        public static void DeleteKey(string key) => _values.Remove(key);
         internal static void Clear() => _values.Clear();
-        public static void Save() { }
     }
 }

@@ -75,11 +75,7 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => _components.FirstOrDefault(type.IsInstanceOfType);
 
-        public T[] GetComponents<T>() => _components.OfType<T>().ToArray();
-
         public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
-
-        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {

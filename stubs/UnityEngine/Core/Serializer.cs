@@ -15,12 +15,12 @@
 // constructor has none: write its fields, e.g. "_enabled": true); null or missing arrays, lists, strings and
 // [Serializable] classes become empty. A UnityEngine.Object field holds null, a Resources path, or inside one prefab
 // the integer "id" of one of its GameObjects or components; a GameObject (or prefab path) where a component is
-// expected gives its component of the field's type. Missing art (Sprite, Texture2D, Material, AudioClip, AudioMixer,
-// AudioMixerGroup, AudioMixerSnapshot, Mesh, Shader) named by a path with no file is a blank asset of that name.
+// expected gives its component of the field's type. Missing art (Sprite, Material, AudioClip, AudioMixer,
+// AudioMixerGroup, AudioMixerSnapshot) named by a path with no file is a blank asset of that name.
 // [SerializeReference] values: null, {"$type": "<full type name>", "$id": 1, ...fields}, or {"$ref": 1} for the same
 // object again anywhere in the same asset or component. Example: Resources/Terrains/Grass.json, Resources/Views/Hero.json:
 //   {"type": "SOLNEVO.HexTerrain", "fields": {"_priority": 1, "_tiles": ["Terrains/GrassTile0"]}}
-//   {"name": "Hero", "components": [{"type": "UnityEngine.SpriteRenderer", "id": 1, "fields": {"m_Sprite": "Art/Hero"}},
+//   {"name": "Hero", "components": [{"type": "UnityEngine.SpriteRenderer", "id": 1, "fields": {"sprite": "Art/Hero"}},
 //     {"type": "SOLNEVO.HexHeroView", "fields": {"_renderer": 1}}], "children": [{"name": "Shadow", "active": false}]}
 using System;
 using System.Collections;
@@ -279,19 +279,14 @@ namespace UnityEngine
 
     public static class JsonUtility
     {
-        public static string ToJson(object obj) => ToJson(obj, false);
+        public static string ToJson(object obj) => obj == null ? "" : new Serializer().Write(obj).ToString(Formatting.None);
 
-        public static string ToJson(object obj, bool prettyPrint) =>
-            obj == null ? "" : new Serializer().Write(obj).ToString(prettyPrint ? Formatting.Indented : Formatting.None);
-
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-
-        public static object FromJson(string json, Type type)
+        public static T FromJson<T>(string json)
         {
-            if (string.IsNullOrEmpty(json)) return null;
-            object o = Serializer.New(type);
+            if (string.IsNullOrEmpty(json)) return default;
+            object o = Serializer.New(typeof(T));
             new Serializer().Read(Serializer.Parse(json), o);
-            return o;
+            return (T)o;
         }
 
         public static void FromJsonOverwrite(string json, object objectToOverwrite) => new Serializer().Read(Serializer.Parse(json), objectToOverwrite);
@@ -299,7 +294,7 @@ namespace UnityEngine
 
     public static class Resources
     {
-        private static readonly string[] Blank = { "Sprite", "Texture2D", "Material", "AudioClip", "AudioMixer", "AudioMixerGroup", "AudioMixerSnapshot", "Mesh", "Shader" };
+        private static readonly string[] Blank = { "Sprite", "Material", "AudioClip", "AudioMixer", "AudioMixerGroup", "AudioMixerSnapshot" };
         private static readonly Dictionary<string, Object> _cache = new();
         private static readonly Dictionary<string, Type> _kinds = new();
 

@@ -12,7 +12,7 @@ namespace UnityEngine
         public Quaternion localRotation { get; set; } = new Quaternion { w = 1 };
         public Vector3 localScale { get; set; } = new Vector3(1, 1, 1);
 
-        public Transform parent { get => _parent; set => SetParent(value); }
+        public Transform parent { get => _parent; set => SetParent(value, true); }
         public int childCount => _children.Count;
         public Transform GetChild(int index) => _children[index];
 
@@ -30,7 +30,6 @@ namespace UnityEngine
 
         public Vector3 right
         {
-            get => Rotate(rotation, new Vector3(1, 0, 0));
             set => rotation = FromTo(new Vector3(1, 0, 0), value);
         }
 
@@ -45,8 +44,6 @@ namespace UnityEngine
             Vector3 p = Rotate(Inverse(localRotation), (_parent == null ? position : _parent.InverseTransformPoint(position)) - localPosition), s = localScale;
             return new Vector3(Div(p.x, s.x), Div(p.y, s.y), Div(p.z, s.z));
         }
-
-        public void SetParent(Transform parent) => SetParent(parent, true);
 
         public void SetParent(Transform parent, bool worldPositionStays)
         {

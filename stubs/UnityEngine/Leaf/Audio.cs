@@ -13,30 +13,20 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         private bool _playing, _paused;
-        private float _start, _pausedAt, _oneShotEnd = float.MinValue;
+        private float _start, _pausedAt;
 
         public AudioClip clip { get; set; }
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
 
         float Elapsed => (_paused ? _pausedAt : Time.time) - _start;
-        public bool isPlaying => (_playing && !_paused && clip != null && (loop || Elapsed < clip.length)) || Time.time < _oneShotEnd;
-        public float time
-        {
-            get => _playing && clip != null ? (loop ? Elapsed % clip.length : Mathf.Min(Elapsed, clip.length)) : 0f;
-            set => _start = (_paused ? _pausedAt : Time.time) - value;
-        }
+        public bool isPlaying => _playing && !_paused && clip != null && (loop || Elapsed < clip.length);
 
         public void Play() { _playing = true; _paused = false; _start = Time.time; }
-        public void Stop() { _playing = _paused = false; _oneShotEnd = float.MinValue; }
         public void Pause() { if (!_paused) { _paused = true; _pausedAt = Time.time; } }
-        public void UnPause() { if (_paused) { _paused = false; _start += Time.time - _pausedAt; } }
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) => _oneShotEnd = Mathf.Max(_oneShotEnd, Time.time + clip.length);
     }
 }
 
@@ -46,28 +36,19 @@ namespace UnityEngine.Audio
     {
         private readonly Dictionary<string, float> _floats = new();
         internal AudioMixer() { }
-        public AudioMixerSnapshot currentSnapshot { get; internal set; }
-        public float transitionTime { get; internal set; }
         public bool SetFloat(string name, float value) { _floats[name] = value; return true; }
         public bool GetFloat(string name, out float value) => _floats.TryGetValue(name, out value);
-        public bool ClearFloat(string name) => _floats.Remove(name);
     }
 
     public class AudioMixerGroup : Object
     {
         internal AudioMixerGroup() { }
-        public AudioMixer audioMixer { get; private set; }
     }
 
     public class AudioMixerSnapshot : Object
     {
         internal AudioMixerSnapshot() { }
-        public AudioMixer audioMixer { get; private set; }
-        public void TransitionTo(float timeToReach)
-        {
-            if (audioMixer == null) return;
-            audioMixer.currentSnapshot = this;
-            audioMixer.transitionTime = timeToReach;
-        }
+        // Nothing reads a mixer's snapshot headless.
+        public void TransitionTo(float timeToReach) { }
     }
 }

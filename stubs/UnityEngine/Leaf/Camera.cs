@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
-        public Color backgroundColor { get; set; } = Color.black;
         public float aspect => Screen.width / (float)Screen.height;
 
         public static Camera main

@@ -8,8 +8,6 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         private readonly Dictionary<int, bool> _bools = new();
-        private readonly Dictionary<int, float> _floats = new();
-        public float speed { get; set; } = 1f;
         public static int StringToHash(string name)
         {
             uint h = 2166136261;
@@ -17,11 +15,7 @@ namespace UnityEngine
             return (int)h;
         }
         public void SetBool(int id, bool value) => _bools[id] = value;
-        public bool GetBool(int id) => _bools.TryGetValue(id, out var v) && v;
         public void SetTrigger(int id) => _bools[id] = true;
-        public void ResetTrigger(int id) => _bools[id] = false;
-        public void SetFloat(int id, float value) => _floats[id] = value;
-        public float GetFloat(int id) => _floats.TryGetValue(id, out var v) ? v : 0f;
     }
 
     [Serializable]
@@ -29,7 +23,6 @@ namespace UnityEngine
     {
         public int value { get; set; }
         public static implicit operator int(LayerMask mask) => mask.value;
-        public static implicit operator LayerMask(int mask) => new LayerMask { value = mask };
     }
 
     public class Collider2D : Behaviour { }
@@ -38,7 +31,6 @@ namespace UnityEngine
     {
         public Collider2D collider { get; set; }
         public float distance { get; set; }
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public static class Physics2D
@@ -50,7 +42,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Animations
 {
-    [Flags] public enum Axis { None = 0, X = 1, Y = 2, Z = 4 }
+    [Flags] public enum Axis { X = 1, Y = 2, Z = 4 }
 
     public struct ConstraintSource
     {
@@ -67,7 +59,6 @@ namespace UnityEngine.Animations
         public int sourceCount => _sources.Count;
         public int AddSource(ConstraintSource source) { _sources.Add(source); return _sources.Count - 1; }
         public void RemoveSource(int index) => _sources.RemoveAt(index);
-        public ConstraintSource GetSource(int index) => _sources[index];
 
         private void Update()
         {
@@ -89,13 +80,11 @@ namespace UnityEngine.Pool
 {
     public interface IObjectPool<T> where T : class
     {
-        int CountInactive { get; }
         T Get();
         void Release(T element);
-        void Clear();
     }
 
-    public class ObjectPool<T> : IObjectPool<T>, IDisposable where T : class
+    public class ObjectPool<T> : IObjectPool<T> where T : class
     {
         private readonly Stack<T> _stack;
         private readonly Func<T> _create;
@@ -111,15 +100,9 @@ namespace UnityEngine.Pool
             _collectionCheck = collectionCheck; _maxSize = maxSize;
         }
 
-        public int CountAll { get; private set; }
-        public int CountInactive => _stack.Count;
-        public int CountActive => CountAll - CountInactive;
-
         public T Get()
         {
-            T element;
-            if (_stack.Count == 0) { element = _create(); CountAll++; }
-            else element = _stack.Pop();
+            T element = _stack.Count == 0 ? _create() : _stack.Pop();
             _onGet?.Invoke(element);
             return element;
         }
@@ -129,17 +112,8 @@ namespace UnityEngine.Pool
             if (_collectionCheck && _stack.Contains(element)) throw new InvalidOperationException("Trying to release an object that has already been released to the pool.");
             _onRelease?.Invoke(element);
             if (_stack.Count < _maxSize) _stack.Push(element);
-            else { CountAll--; _onDestroy?.Invoke(element); }
+            else _onDestroy?.Invoke(element);
         }
-
-        public void Clear()
-        {
-            foreach (var element in _stack) _onDestroy?.Invoke(element);
-            CountAll -= _stack.Count;
-            _stack.Clear();
-        }
-
-        public void Dispose() => Clear();
     }
 
     public static class CollectionPool<TCollection, TItem> where TCollection : class, ICollection<TItem>, new()

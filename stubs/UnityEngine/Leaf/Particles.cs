@@ -6,8 +6,8 @@ using System.Runtime.CompilerServices;
 namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-    public enum ParticleSystemShapeType { Sphere, Hemisphere, Cone, Box, Circle, Edge, Rectangle }
-    public enum ParticleSystemNoiseQuality { Low, Medium, High }
+    public enum ParticleSystemShapeType { Cone, Box }
+    public enum ParticleSystemNoiseQuality { Medium, High }
     public enum ParticleSystemAnimationMode { Grid, Sprites }
 
     internal static class ModuleValues
@@ -24,7 +24,6 @@ namespace UnityEngine
         Dictionary<string, object> M(string module) => _modules.TryGetValue(module, out var d) ? d : _modules[module] = new();
 
         public bool isPlaying { get; private set; }
-        public int particleCount => _particles.Length;
         public MainModule main => new MainModule(M("main"));
         public EmissionModule emission => new EmissionModule(M("emission"));
         public ShapeModule shape => new ShapeModule(M("shape"));
@@ -51,7 +50,6 @@ namespace UnityEngine
 
         public struct Particle
         {
-            public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
         }
 
@@ -61,7 +59,7 @@ namespace UnityEngine
             public float constantMin, constantMax;
             public MinMaxCurve(float constant) { constantMin = constantMax = constant; }
             public MinMaxCurve(float min, float max) { constantMin = min; constantMax = max; }
-            public float constant { get => constantMax; set => constantMin = constantMax = value; }
+            public float constant => constantMax;
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
@@ -70,8 +68,7 @@ namespace UnityEngine
         {
             public Color colorMin, colorMax;
             public MinMaxGradient(Color color) { colorMin = colorMax = color; }
-            public MinMaxGradient(Color min, Color max) { colorMin = min; colorMax = max; }
-            public Color color { get => colorMax; set => colorMin = colorMax = value; }
+            public Color color => colorMax;
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
         }
 
@@ -79,8 +76,8 @@ namespace UnityEngine
         {
             readonly Dictionary<string, object> _v;
             internal MainModule(Dictionary<string, object> v) { _v = v; }
-            public float duration { get => _v.G(5f); set => _v.S(value); }
-            public bool loop { get => _v.G(true); set => _v.S(value); }
+            public float duration { set => _v.S(value); }
+            public bool loop { set => _v.S(value); }
             public MinMaxCurve startLifetime { get => _v.G(new MinMaxCurve(5f)); set => _v.S(value); }
             public MinMaxCurve startSpeed { get => _v.G(new MinMaxCurve(5f)); set => _v.S(value); }
             public MinMaxCurve startSize { get => _v.G(new MinMaxCurve(1f)); set => _v.S(value); }
@@ -100,9 +97,8 @@ namespace UnityEngine
         {
             readonly Dictionary<string, object> _v;
             internal ShapeModule(Dictionary<string, object> v) { _v = v; }
-            public bool enabled { get => _v.G(true); set => _v.S(value); }
             public ParticleSystemShapeType shapeType { get => _v.G(ParticleSystemShapeType.Cone); set => _v.S(value); }
-            public Vector3 position { get => _v.G(Vector3.zero); set => _v.S(value); }
+            public Vector3 position { set => _v.S(value); }
             public Vector3 scale { get => _v.G(new Vector3(1, 1, 1)); set => _v.S(value); }
         }
 
@@ -113,7 +109,7 @@ namespace UnityEngine
             public bool enabled { get => _v.G(false); set => _v.S(value); }
             public MinMaxCurve x { get => _v.G(new MinMaxCurve(0f)); set => _v.S(value); }
             public MinMaxCurve y { get => _v.G(new MinMaxCurve(0f)); set => _v.S(value); }
-            public MinMaxCurve z { get => _v.G(new MinMaxCurve(0f)); set => _v.S(value); }
+            public MinMaxCurve z { set => _v.S(value); }
         }
 
         public struct NoiseModule
@@ -144,14 +140,14 @@ namespace UnityEngine
         {
             readonly Dictionary<string, object> _v;
             internal TrailModule(Dictionary<string, object> v) { _v = v; }
-            public bool enabled { get => _v.G(false); set => _v.S(value); }
+            public bool enabled { set => _v.S(value); }
         }
 
         public struct CollisionModule
         {
             readonly Dictionary<string, object> _v;
             internal CollisionModule(Dictionary<string, object> v) { _v = v; }
-            public bool enabled { get => _v.G(false); set => _v.S(value); }
+            public bool enabled { set => _v.S(value); }
         }
     }
 

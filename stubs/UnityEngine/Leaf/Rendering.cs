@@ -29,12 +29,11 @@ namespace UnityEngine
         internal Texture2D() { }
     }
 
-    // A material property: a float (value.x), a color or vector (value), or a texture, by name.
+    // A material property: a texture, by name.
     [Serializable]
     public class MaterialProperty
     {
         public string name;
-        public Vector4 value;
         public Texture texture;
     }
 
@@ -42,43 +41,13 @@ namespace UnityEngine
     {
         private List<MaterialProperty> properties = new();
         internal Material() { }
-        public Material(Material source)
+
+        public void SetTexture(int id, Texture value)
         {
-            name = source.name;
-            shader = source.shader;
-            foreach (var p in source.properties) properties.Add(new MaterialProperty { name = p.name, value = p.value, texture = p.texture });
+            var prop = properties.Find(p => Shader.PropertyToID(p.name) == id);
+            if (prop == null) properties.Add(prop = new MaterialProperty { name = Shader._names[id] });
+            prop.texture = value;
         }
-
-        public Shader shader { get; set; }
-        public Color color { get => Find(Id("_Color"), false) != null ? GetColor("_Color") : Color.white; set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-
-        MaterialProperty Find(int id, bool create)
-        {
-            foreach (var p in properties) if (Shader.PropertyToID(p.name) == id) return p;
-            if (!create) return null;
-            var prop = new MaterialProperty { name = Shader._names[id] };
-            properties.Add(prop);
-            return prop;
-        }
-        static int Id(string name) => Shader.PropertyToID(name);
-
-        public void SetFloat(string name, float value) => SetFloat(Id(name), value);
-        public void SetFloat(int id, float value) => Find(id, true).value = new Vector4(value, 0, 0, 0);
-        public float GetFloat(string name) => GetFloat(Id(name));
-        public float GetFloat(int id) => Find(id, false)?.value.x ?? 0f;
-        public void SetVector(string name, Vector4 value) => SetVector(Id(name), value);
-        public void SetVector(int id, Vector4 value) => Find(id, true).value = value;
-        public Vector4 GetVector(string name) => GetVector(Id(name));
-        public Vector4 GetVector(int id) => Find(id, false)?.value ?? Vector4.zero;
-        public void SetColor(string name, Color value) => SetColor(Id(name), value);
-        public void SetColor(int id, Color value) => SetVector(id, new Vector4(value.r, value.g, value.b, value.a));
-        public Color GetColor(string name) => GetColor(Id(name));
-        public Color GetColor(int id) { var v = GetVector(id); return new Color(v.x, v.y, v.z, v.w); }
-        public void SetTexture(string name, Texture value) => SetTexture(Id(name), value);
-        public void SetTexture(int id, Texture value) => Find(id, true).texture = value;
-        public Texture GetTexture(string name) => GetTexture(Id(name));
-        public Texture GetTexture(int id) => Find(id, false)?.texture;
     }
 
     // Data keys: texture, rect (pixels), pivot (0..1 of rect), pixelsPerUnit; a blank one is a 1x1 unit quad.
@@ -126,16 +95,10 @@ namespace UnityEngine
         Vector3[] _vertices = Array.Empty<Vector3>();
         Vector2[] _uv = Array.Empty<Vector2>();
         int[] _triangles = Array.Empty<int>();
-        Color[] _colors = Array.Empty<Color>();
         public Mesh() { }
         public IndexFormat indexFormat { get; set; }
         public Bounds bounds { get; set; }
-        public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set => _vertices = (Vector3[])value.Clone(); }
-        public Vector2[] uv { get => (Vector2[])_uv.Clone(); set => _uv = (Vector2[])value.Clone(); }
-        public int[] triangles { get => (int[])_triangles.Clone(); set => _triangles = (int[])value.Clone(); }
-        public Color[] colors { get => (Color[])_colors.Clone(); set => _colors = (Color[])value.Clone(); }
-        public int vertexCount => _vertices.Length;
-        public void Clear() { _vertices = Array.Empty<Vector3>(); _uv = Array.Empty<Vector2>(); _triangles = Array.Empty<int>(); _colors = Array.Empty<Color>(); }
+        public void Clear() { _vertices = Array.Empty<Vector3>(); _uv = Array.Empty<Vector2>(); _triangles = Array.Empty<int>(); }
         public void SetVertices(List<Vector3> vertices) => _vertices = vertices.ToArray();
         public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) _uv = uvs.ToArray(); }
         public void SetTriangles(List<int> triangles, int submesh) => _triangles = triangles.ToArray();
@@ -150,18 +113,8 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        [NonSerialized] private Material _instance;
-        public bool enabled { get; set; } = true;
         public Material sharedMaterial { get; set; }
-        public Material material
-        {
-            get
-            {
-                if (sharedMaterial != null && sharedMaterial != _instance) sharedMaterial = _instance = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
-                return sharedMaterial;
-            }
-            set => sharedMaterial = value;
-        }
+        public Material material { set => sharedMaterial = value; }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingOrder { get; set; }
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
@@ -172,7 +125,6 @@ namespace UnityEngine
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public override Bounds bounds
         {
             get
@@ -203,14 +155,14 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get => sharedMesh ??= new Mesh(); set => sharedMesh = value; }
+        public Mesh mesh { set => sharedMesh = value; }
     }
 }
 
 namespace UnityEngine.Rendering
 {
     public enum IndexFormat { UInt16, UInt32 }
-    public enum VertexAttribute { Position, Normal, Tangent, Color, TexCoord0, TexCoord1, TexCoord2, TexCoord3 }
+    public enum VertexAttribute { Position, Tangent, TexCoord0, TexCoord1 }
 }
 
 namespace UnityEngine.U2D
@@ -226,16 +178,12 @@ namespace UnityEngine.U2D
 
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid, None, Temp, TempJob, Persistent }
+    public enum Allocator { Temp }
 
-    public struct NativeArray<T> : System.IDisposable where T : struct
+    public struct NativeArray<T> where T : struct
     {
         readonly T[] _items;
         public NativeArray(T[] array, Allocator allocator) { _items = (T[])array.Clone(); }
-        public NativeArray(int length, Allocator allocator) { _items = new T[length]; }
-        public int Length => _items.Length;
-        public T this[int index] { get => _items[index]; set => _items[index] = value; }
         public T[] ToArray() => (T[])_items.Clone();
-        public void Dispose() { }
     }
 }

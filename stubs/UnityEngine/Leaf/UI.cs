@@ -14,18 +14,11 @@ namespace UnityEngine
     public class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 }
 
 namespace UnityEngine.EventSystems
 {
-    public interface IEventSystemHandler { }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-
     public abstract class UIBehaviour : MonoBehaviour
     {
         public virtual bool IsActive() => enabled && gameObject.activeInHierarchy;
@@ -33,7 +26,6 @@ namespace UnityEngine.EventSystems
 
     public class EventSystem : UIBehaviour
     {
-        private bool _pointerOverGameObject;
         public static EventSystem current
         {
             get
@@ -42,21 +34,15 @@ namespace UnityEngine.EventSystems
                 return null;
             }
         }
+        // Nothing drives a pointer over the headless UI.
+        private bool _pointerOverGameObject;
         public bool IsPointerOverGameObject() => _pointerOverGameObject;
         public void SetPointerOverGameObject(bool over) => _pointerOverGameObject = over;
     }
 
-    public class BaseEventData
+    public class PointerEventData
     {
-        public BaseEventData(EventSystem eventSystem) { }
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public enum InputButton { Left, Right, Middle }
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 position { get; set; }
-        public InputButton button { get; set; }
+        public PointerEventData(EventSystem eventSystem) { }
     }
 }
 
@@ -69,32 +55,20 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
         public Sprite sprite { get; set; }
-        public Type type { get; set; }
         public float fillAmount { get; set; } = 1f;
     }
 
-    public class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler
+    public class Selectable : UIBehaviour
     {
         public bool interactable { get; set; } = true;
-        protected bool isPointerInside { get; private set; }
 
-        public virtual bool IsInteractable()
-        {
-            if (!interactable) return false;
-            for (var t = transform; t != null; t = t.parent)
-            {
-                var group = t.GetComponent<CanvasGroup>();
-                if (group != null && group.enabled && !group.interactable) return false;
-            }
-            return true;
-        }
-        public virtual void OnPointerEnter(PointerEventData eventData) => isPointerInside = true;
-        public virtual void OnPointerExit(PointerEventData eventData) => isPointerInside = false;
+        public virtual bool IsInteractable() => interactable;
+        public virtual void OnPointerEnter(PointerEventData eventData) { }
+        public virtual void OnPointerExit(PointerEventData eventData) { }
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new();
@@ -110,22 +84,15 @@ namespace UnityEngine.UI
         private float m_Value;
         public float minValue { get; set; }
         public float maxValue { get; set; } = 1f;
-        public bool wholeNumbers { get; set; }
         public SliderEvent onValueChanged { get; set; } = new();
         public float value
         {
-            get => m_Value;
             set
             {
                 float old = m_Value;
-                SetValueWithoutNotify(value);
+                m_Value = Mathf.Clamp(value, minValue, maxValue);
                 if (m_Value != old) onValueChanged.Invoke(m_Value);
             }
-        }
-        public void SetValueWithoutNotify(float input)
-        {
-            float v = Mathf.Clamp(input, minValue, maxValue);
-            m_Value = wholeNumbers ? Mathf.Round(v) : v;
         }
     }
 }

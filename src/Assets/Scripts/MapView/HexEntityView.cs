@@ -28,7 +28,7 @@ namespace SOLNEVO
             SetActive(model.Enabled);
         }
 
-        public virtual void Destroy() {
+        public void Destroy() {
             Destroy(gameObject);
         }
 

@@ -16,8 +16,7 @@ namespace SOLNEVO
 
         public override void Refresh(HexMapView mapView) {
             base.Refresh(mapView);
-            HexEntityModel model = mapView.Map.Model.GetEntity(_id);
-            _renderer.sprite = HexDatabase.Instance.GetObject(_uid).GetSprite(mapView.TerrainView.GetTerrain(model.Position));
+            _renderer.sprite = HexDatabase.Instance.GetObject(_uid).GetSprite(mapView.TerrainView.GetTerrain(mapView.Map.Model.GetEntity(_id).Position));
         }
 
         public void SetSelectionState(ObjectSelectionState state) {

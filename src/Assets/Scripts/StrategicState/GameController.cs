@@ -114,7 +114,7 @@ namespace HexPuzzle
 
                 if (node is not ActionEndNode)
                 {
-                    Debug.LogError(string.Format("Found the node of wrong type: {0}", node?.GetType()));
+                    Debug.LogError(string.Format("Found the node of wrong type: {0}", node.GetType()));
                 }
 
                 _graph.CurrentNodeGuid = null;

@@ -140,7 +140,7 @@ namespace SOLNEVO.Tactical
             }
             else
             {
-                callback?.Invoke();
+                callback();
             }
         }
 

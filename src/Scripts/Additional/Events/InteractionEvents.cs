@@ -6,6 +6,5 @@ namespace SOLNEVO
 	    public event OnDialogEvent OnDialog;
 
 	    public void CallOnMessage(IDialogMessageForView messageForView, Player player) => OnMessage?.Invoke(messageForView, player);
-	    public void CallOnDialog(IDialogChoicesForView dialogChoicesForView, Player player) => OnDialog?.Invoke(dialogChoicesForView, player);
     }
 }

@@ -12,11 +12,8 @@ namespace SOLNEVO
 	    public event OnIntVariableChangeEvent OnIntVariableChange;
 
 	    public void CallOnEntityCreate(IEntityModelForView modelForView) => OnEntityCreate?.Invoke(modelForView);
-	    public void CallOnEntityMove(ulong id, UnityEngine.Vector2Int position, UnityEngine.Vector2 offset) => OnEntityMove?.Invoke(id, position, offset);
-	    public void CallOnEntityDestroy(ulong id) => OnEntityDestroy?.Invoke(id);
 	    public void CallOnEntityChange(IEntityModelForView modelForView) => OnEntityChange?.Invoke(modelForView);
 	    public void CallOnEntitySetActive(ulong id, bool active) => OnEntitySetActive?.Invoke(id, active);
-	    public void CallOnHexTerrainChanged() => OnHexTerrainChanged?.Invoke();
 	    public void CallOnBoolVariableChange(string name, bool newValue) => OnBoolVariableChange?.Invoke(name, newValue);
 	    public void CallOnIntVariableChange(string name, int newValue) => OnIntVariableChange?.Invoke(name, newValue);
     }

@@ -24,7 +24,6 @@ namespace SOLNEVO.Strategic
 	    public void CallOnStartTurn(Player player) => OnStartTurn?.Invoke(player);
 	    public void CallOnEndTurn(Player player) => OnEndTurn?.Invoke(player);
 	    public void CallOnUpdateFogOfWar(bool[] mask, Vector2Int size) => OnUpdateFogOfWar?.Invoke(mask, size);
-	    public void CallOnRefreshObstacleMask() => OnRefreshObstacleMask?.Invoke();
 	    public void CallOnHeroStartWalk(ulong id, Player player) => OnHeroStartWalk?.Invoke(id, player);
 	    public void CallOnHeroWalk(ulong id, Vector2Int start, Vector2Int end) => OnHeroWalk?.Invoke(id, start, end);
 	    public void CallOnHeroEndWalk(ulong id, Player player) => OnHeroEndWalk?.Invoke(id, player);

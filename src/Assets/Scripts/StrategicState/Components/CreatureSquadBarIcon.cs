@@ -11,7 +11,6 @@ namespace SOLNEVO.Strategic
         [SerializeField] private Image _icon;
         [SerializeField] private Image _health;
         [SerializeField] private TMP_Text _count;
-        [SerializeField] private Color _enemyColor = new Color(1f, 0.5f, 0.5f);
 
         public void SetActive(bool active)
         {
@@ -21,7 +20,6 @@ namespace SOLNEVO.Strategic
         public void Refresh(List<ICreatureSquadModelForView> squads, bool isSelf)
         {
             _icon.sprite = HexDatabase.Instance.GetCreature(squads[0].Uid).Icon;
-            _icon.color = isSelf ? Color.white : _enemyColor;
             _health.fillAmount = squads.Sum(s => s.Health) / squads.Sum(s => s.MaxHealth);
             _count.text = squads.Sum(s => s.AliveUnitCount).ToString();
         }

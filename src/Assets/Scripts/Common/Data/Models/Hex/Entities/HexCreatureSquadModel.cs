@@ -19,10 +19,6 @@ namespace SOLNEVO
                 set => _health = value;
             }
 
-            public UnitData()
-            {
-            }
-
             public UnitData(float health)
             {
                 _health = health;
