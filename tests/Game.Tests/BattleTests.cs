@@ -125,15 +125,10 @@ public class BattleTests
             if (enemy == null || !group.HasAction) continue;
             Click(group.Position);
             Click(enemy.Position);
-            if (group.HasAction)
-            {
-                var axial = HexHelper.OddToAxial(enemy.Position);
-                Click(HexHelper.AxialToOdd(axial + HexHelper.AXIAL_DIRECTIONS[group.Position.x < enemy.Position.x ? 3 : 0]));
-            }
-            // Blocked there: as a player would, walk towards the enemy to the nearest free tile the group reaches.
+            // Out of reach: walk towards the enemy, to the free tile nearest to it (on the group's side) that the group reaches.
             var taken = Battle.GetEnumerable<HexCreatureSquadModel>().Where(s => s.Enabled).Select(s => s.Position).ToHashSet();
             var free = Enumerable.Range(0, Battle.Width).SelectMany(x => Enumerable.Range(0, Battle.Height).Select(y => V(x, y))).Where(t => !taken.Contains(t));
-            foreach (var tile in free.OrderBy(t => Distance(t, enemy.Position)).ToList())
+            foreach (var tile in free.OrderBy(t => Distance(t, enemy.Position)).ThenBy(t => Distance(t, group.Position)).ToList())
             {
                 if (!group.HasAction) break;
                 Click(tile);
@@ -304,14 +299,14 @@ public class BattleTests
         Click(knights.Position);
         Click(enemy[0].Position);
         WaitForRed();
-        Assert.InRange(100 - enemy.Sum(s => s.Health), 25, 32);
+        Assert.InRange(100 - Health(enemy[0]), 25, 32);
         Assert.True(enemy.Sum(s => s.Units.Count(u => u.Health < 10)) > 1, "the damage is spread over the units");
         // The other squad is not hit; when the hit kills two units it gives one living unit for a dead one.
         Assert.All(enemy[1].Units, u => Assert.Contains(u.Health, new[] { 0f, 10f }));
 
         TacticalGameMediator.Instance.AttackSquadsMelee(knights.Id, enemy[0].Id);
         WaitForRed();
-        Assert.InRange(100 - enemy.Sum(s => s.Health), 50, 63);
+        Assert.InRange(100 - Health(enemy[0]), 50, 63);
         Assert.True(enemy.Sum(s => s.AliveUnitCount) <= 8, "the hits kill units");
         Assert.InRange(enemy[0].AliveUnitCount - enemy[1].AliveUnitCount, -1, 1);
         Assert.All(enemy, s => Assert.True(s.Enabled));
