@@ -34,6 +34,11 @@ public class HexMapModelTests
             new[] { objectId, creatureId, heroId, triggerId, spawnId, zoneId }.Select(id => map.GetEntity(id).Type));
         Assert.Equal(31ul, map.GetHero(heroId).Uid);
 
+        // A creature outside the map marks no tile.
+        var strayId = map.PlaceCreature(new Vector2Int(7, 0), 21);
+        Assert.Equal(0, map.GetInteractionMask(0, 1));
+        map.RemoveEntity(strayId);
+
         // The interaction mask follows the object's HexObject mask, visitable cells getting default tile data.
         Assert.Equal(HexObjectMaskHelper.GetDefaultTileData((int)HexObjectMask.Visitable), map.GetInteractionMask(2, 2));
         Assert.Equal((int)HexObjectMask.Blocked, map.GetInteractionMask(3, 2));
@@ -51,7 +56,6 @@ public class HexMapModelTests
         Assert.Null(map.GetEntity(zoneId));
 
         map.MoveTerrain(new Vector2Int(1, 1));
-        map.Validate();
         Assert.Equal(new Vector2Int(8, 7), map.Size);
         Assert.Equal(7ul, map.GetTerrainTile(6, 5));
         Assert.Equal(((byte)2, (byte)3), map.GetRoad(new Vector2Int(7, 6)));

@@ -97,6 +97,7 @@ public class MapRulesTests
 
         variables.SetBool("Open", true);
         Assert.True(variables.HasVariable("Open"));
+        Assert.Equal(variables.VariablesDict.Values.Single(v => v.Name == "Open").Id, variables.AddVariableIfNotExists("Open", VariableType.Bool));
         Assert.Equal(VariableType.Bool, variables.GetVariableType("Open"));
         Assert.Equal(VariableType.Int, variables.GetVariableType(gold));
         Assert.Equal(VariableType.Unknown, variables.GetVariableType("Wood"));

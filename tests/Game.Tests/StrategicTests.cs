@@ -184,6 +184,38 @@ public class StrategicTests
     }
 
     [Fact]
+    public void GameAndTurnsStartWithNoHeroSelectedWhenThePlayerHasNone()
+    {
+        MainScene.Boot();
+        var map = UnityEngine.Object.Instantiate(Resources.Load<HexMap>("Maps/Story"));
+        TestData.Set(map.Model.GetHero(1), ("_player", Player.Green));
+        GameClient.Instance.InitializeWithMap(map);
+        Wait();
+        Assert.Equal(Player.Green, Save.Player);
+        Assert.Null(View.SelectedHero);
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void MapViewHearsOnlyItsCurrentEventsAndNoneWhileDisabled()
+    {
+        NewGame();
+        var events = Mediator.EventManager.Get<MapEvents>();
+        View.SetMap(GameClient.Instance.GetHexMap(), new MapEvents(), Mediator.Locker);
+        events.CallOnEntitySetActive(1, false);
+        Assert.True(View.Entities[1].gameObject.activeSelf);
+
+        View.SetMap(GameClient.Instance.GetHexMap(), events, Mediator.Locker);
+        View.gameObject.SetActive(false);
+        events.CallOnEntitySetActive(1, false);
+        Assert.True(View.Entities[1].gameObject.activeSelf);
+        View.gameObject.SetActive(true);
+        events.CallOnEntitySetActive(1, false);
+        Assert.False(View.Entities[1].gameObject.activeSelf);
+        AssertNoExceptions();
+    }
+
+    [Fact]
     public void SignOpensItsMessageAndHoldsTheGameUntilItsButtonIsClicked()
     {
         NewGame();

@@ -27,6 +27,10 @@ namespace SOLNEVO
             UpdateAll();
         }
 
+        protected virtual void OnDisable() {
+            RemoveEvents();
+        }
+
         protected virtual void AddEvents() {
             if (_map == null) return;
             IMapEvents events = _events;
@@ -101,6 +105,7 @@ namespace SOLNEVO
 
         public void SetMap(HexMap hexMap, IMapEvents events = null, IControllerLocker locker = null) {
             Clear();
+            RemoveEvents();
             _map = hexMap;
             _events = events;
             _locker = locker;

@@ -71,7 +71,7 @@ namespace SOLNEVO
                     spriteBounds.size.x,
                     spriteBounds.size.y
                 )).ToArray();
-            sprite.SetVertexAttribute(VertexAttribute.Tangent, new Unity.Collections.NativeArray<Vector4>(tiling, Unity.Collections.Allocator.Temp));
+            sprite.SetVertexAttribute(VertexAttribute.TexCoord1, new Unity.Collections.NativeArray<Vector4>(tiling, Unity.Collections.Allocator.Temp));
         }
 
         private static Dictionary<Sprite, Bounds> _spriteBounds = new Dictionary<Sprite, Bounds>();

@@ -200,7 +200,7 @@ namespace SOLNEVO.Strategic
 									bool isTargetClicked = position == _selectedHero.Position;
 									if (!isTargetClicked)
 									{
-										_selectionLogic = new SelectPathLogic(this, position);
+										new SelectPathLogic(this, position);
 									}
 									else if (content.Type == HexContent.ContentType.Interactable)
 									{
@@ -291,6 +291,7 @@ namespace SOLNEVO.Strategic
 			public SelectionLogic(StrategicMapView view)
 			{
 				_view = view;
+				_view._selectionLogic = this;
 			}
 
 			public abstract void Refresh();
@@ -402,14 +403,17 @@ namespace SOLNEVO.Strategic
 		private void OnStartGame()
 		{
 			SelectHero(StrategicGameMediator.Instance.GetAnyHero());
-			var targetCameraPosition = HexHelper.GetTilePosition(_selectedHero.Position);
-			var cameraPosition = new Vector3(targetCameraPosition.x, targetCameraPosition.y, _camera.transform.position.z);
-			_camera.transform.position = cameraPosition;
+			if (_selectedHero != null)
+			{
+				var targetCameraPosition = HexHelper.GetTilePosition(_selectedHero.Position);
+				var cameraPosition = new Vector3(targetCameraPosition.x, targetCameraPosition.y, _camera.transform.position.z);
+				_camera.transform.position = cameraPosition;
+			}
 		}
 
 		private void OnStartTurn(Player player)
 		{
-			if (!_selectedHero.Enabled)
+			if (_selectedHero == null || !_selectedHero.Enabled)
 			{
 				SelectHero(StrategicGameMediator.Instance.GetAnyHero());
 			}
@@ -427,7 +431,7 @@ namespace SOLNEVO.Strategic
 					var cameraPosition = new Vector3(targetCameraPosition.x, targetCameraPosition.y, _camera.transform.position.z);
 					
 					_locker.Lock(LOCK);
-					var duration = (cameraPosition - _camera.transform.position).magnitude * Time.deltaTime * Preferences.MapScrollingSpeed;
+					var duration = (cameraPosition - _camera.transform.position).magnitude / Preferences.MapScrollingSpeed;
 					_camera.transform.DOMove(cameraPosition, duration).OnComplete(() => {
 						_locker.Unlock(LOCK);
 					});
@@ -443,7 +447,7 @@ namespace SOLNEVO.Strategic
 
 				_locker.Lock(LOCK);
 				var cameraPosition = new Vector3(heroView.Position.x, heroView.Position.y, _camera.transform.position.z);
-				var duration = (cameraPosition - _camera.transform.position).magnitude * Time.deltaTime * Preferences.MapScrollingSpeed;
+				var duration = (cameraPosition - _camera.transform.position).magnitude / Preferences.MapScrollingSpeed;
 				_camera.transform.DOMove(cameraPosition, duration).OnComplete(() => {
 					if (!_camera.gameObject.TryGetComponent<UnityEngine.Animations.PositionConstraint>(out var positionConstraint))
 					{

@@ -122,7 +122,10 @@ namespace SOLNEVO.Strategic
 
         private void OnUpdateSelectedHero(IHeroModelForView hero)
         {
-            UpdateTerrainAmbience(hero.Position);
+            if (hero != null)
+            {
+                UpdateTerrainAmbience(hero.Position);
+            }
         }
 
         private void UpdateTerrainAmbience(Vector2Int position)

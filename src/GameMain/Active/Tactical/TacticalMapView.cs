@@ -1237,8 +1237,9 @@ namespace SOLNEVO.Tactical
 
 		private readonly float[] _zoomLevelMultipliers = { 2f, 1f, 0.5f, 0.25f };
 
-		private void OnDisable()
+		protected override void OnDisable()
 		{
+			base.OnDisable();
 			_camera.orthographicSize = _previousOrthographicSize;
 		}
 

@@ -49,7 +49,10 @@ namespace SOLNEVO.Strategic
         private void Refresh()
         {
             _squads.Clear();
-            StrategicGameMediator.Instance.GetAllSquads(_view.SelectedHero.Id, _squads);
+            if (_view.SelectedHero != null)
+            {
+                StrategicGameMediator.Instance.GetAllSquads(_view.SelectedHero.Id, _squads);
+            }
 
             for (int i = 0; i < _squads.Count; i++)
             {

@@ -42,6 +42,7 @@ namespace SOLNEVO
                 _renderer.sharedMaterial = _selectionMaterial;
                 break;
             case SquadSelectionState.Enemy:
+                _renderer.sharedMaterial = _enemyMaterial;
                 break;
             default:
                 break;

@@ -160,8 +160,11 @@ namespace SOLNEVO
 
             foreach (var creature in GetEnumerable<HexCreatureModel>())
             {
-                var index = creature.Position.y * _width + creature.Position.x;
-                _interactionMask[index] = HexObjectMaskHelper.GetDefaultTileData(3);
+                if (IsInBounds(creature.Position))
+                {
+                    var index = creature.Position.y * _width + creature.Position.x;
+                    _interactionMask[index] = HexObjectMaskHelper.GetDefaultTileData(3);
+                }
             }
         }
 
@@ -286,6 +289,7 @@ namespace SOLNEVO
             _roads = roads;
             _width = newSize.x;
             _height = newSize.y;
+            RefreshInteractionMask();
         }
 
         public HexEntityModel GetEntity(ulong id)
@@ -328,6 +332,7 @@ namespace SOLNEVO
             var entity = new HexCreatureModel(uid, id, position);
             _entitiesDict[id] = entity;
             _entities.Add(entity);
+            RefreshInteractionMask();
             return id;
         }
 
@@ -379,6 +384,10 @@ namespace SOLNEVO
                     obj.Offset = offset;
                     RefreshInteractionMask();
                 }
+                else if (entity is HexCreatureModel)
+                {
+                    RefreshInteractionMask();
+                }
             }
         }
 
@@ -388,7 +397,7 @@ namespace SOLNEVO
             {
                 _entitiesDict.Remove(id);
                 _entities.Remove(entity);
-                if (entity is HexObjectModel)
+                if (entity is HexObjectModel or HexCreatureModel)
                 {
                     RefreshInteractionMask();
                 }

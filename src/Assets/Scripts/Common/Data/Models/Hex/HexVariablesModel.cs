@@ -69,7 +69,7 @@ namespace SOLNEVO
 
         public ulong AddVariableIfNotExists(string name, VariableType type)
         {
-            var existing = _variables.FirstOrDefault(v => v.Name == name);
+            var existing = _variablesDict.Values.FirstOrDefault(v => v.Name == name);
             if (existing != null)
             {
                 return existing.Id;

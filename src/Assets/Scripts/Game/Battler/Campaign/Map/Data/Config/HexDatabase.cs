@@ -193,6 +193,9 @@ namespace SOLNEVO
             _tilesDict.Clear();
             _roadsDict.Clear();
             _objectsDict.Clear();
+            _creaturesDict.Clear();
+            _heroesDict.Clear();
+            _audioPresetsDict.Clear();
             
             _terrains = Resources.LoadAll<HexTerrain>(string.Empty);
             _roads = Resources.LoadAll<HexRoad>(string.Empty);
