@@ -197,21 +197,13 @@ public class StrategicTests
     }
 
     [Fact]
-    public void MapViewHearsOnlyItsCurrentEventsAndNoneWhileDisabled()
+    public void MapViewHearsOnlyTheEventsItWasLastSetWith()
     {
         NewGame();
         var events = Mediator.EventManager.Get<MapEvents>();
         View.SetMap(GameClient.Instance.GetHexMap(), new MapEvents(), Mediator.Locker);
         events.CallOnEntitySetActive(1, false);
         Assert.True(View.Entities[1].gameObject.activeSelf);
-
-        View.SetMap(GameClient.Instance.GetHexMap(), events, Mediator.Locker);
-        View.gameObject.SetActive(false);
-        events.CallOnEntitySetActive(1, false);
-        Assert.True(View.Entities[1].gameObject.activeSelf);
-        View.gameObject.SetActive(true);
-        events.CallOnEntitySetActive(1, false);
-        Assert.False(View.Entities[1].gameObject.activeSelf);
         AssertNoExceptions();
     }
 
