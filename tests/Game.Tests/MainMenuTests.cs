@@ -73,6 +73,14 @@ public class MainMenuTests
         Assert.Equal(new[] { false, false, true }, Playing());
         audio.PlayAmbience((AudioPreset)null);
         Assert.Equal(new[] { false, false, false }, Playing());
+        audio.PlayAmbience(low);
+        audio.PlayAmbience(high, 5);
+        Assert.Equal(new[] { false, true, false }, Playing());
+        audio.PlayAmbience((AudioPreset)null, 5);
+        Assert.Equal(new[] { true, false, false }, Playing());
+        audio.PushAmbience(high, 5);
+        audio.PopAmbience();
+        Assert.Equal(new[] { false, true, false }, Playing());
     }
 
     [Fact]

@@ -143,7 +143,7 @@ namespace SOLNEVO
                         }
                     }
                     
-                    _mutedAmbiencesDict.Add(data.Preset, data);
+                    _mutedAmbiencesDict[data.Preset] = data;
                 }   
             }
         }
@@ -186,7 +186,7 @@ namespace SOLNEVO
                     return;
                 }
                 
-                foreach (AmbienceData ambienceData in _currentAmbience.Where(a => a.Priorty == priority))
+                foreach (AmbienceData ambienceData in _currentAmbience.Where(a => a.Priorty <= priority))
                 {
                     if (!_mutedAmbiencesDict.ContainsKey(ambienceData.Preset))
                     {
