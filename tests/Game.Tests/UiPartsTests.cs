@@ -152,5 +152,11 @@ public class UiPartsTests
         Assert.Equal(new[] { "begin" }, events);
         button.OnPointerExit(pointer);
         Assert.Equal(new[] { "begin", "end" }, events);
+
+        var source = button.gameObject.AddComponent<AudioSource>();
+        source.clip = HexDatabase.Instance.GetAudioPreset("MenuAmbience").Clips[0];
+        JsonUtility.FromJsonOverwrite($"{{\"_onHoverBegin\": {{\"persistentCalls\": [{{\"target\": {source.GetInstanceID()}, \"method\": \"Play\"}}]}}}}", button);
+        button.OnPointerEnter(pointer);
+        Assert.True(source.isPlaying);
     }
 }

@@ -7,6 +7,7 @@ namespace SOLNEVO
 {
     public class ButtonExt : Button
     {
+        [System.Serializable]
         public class ButtonHoveredEvent : UnityEvent {}
 
         [SerializeField]
