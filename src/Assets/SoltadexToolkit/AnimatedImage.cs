@@ -24,15 +24,15 @@ namespace SOLNEVO
             _sprites = sprites;
             _framesPerSecond = framesPerSecond;
 
+            if (_switchCoroutine != null)
+                StopCoroutine(_switchCoroutine);
+
             if (_sprites != null && _sprites.Length > 0)
             {
                 _image.enabled = true;
 
                 if (_sprites.Length > 1)
                 {
-                    if (_switchCoroutine != null)
-                        StopCoroutine(_switchCoroutine);
-
                     _switchCoroutine = StartCoroutine(SwitchCoroutine());
                 }
                 else
