@@ -11,6 +11,7 @@ namespace SOLNEVO
 		
 		public void FadeOut( float time, float delay = 0, bool hideUI = true, Action callback = null )
 		{
+			_sprite.DOKill( true );
 			_sprite.gameObject.SetActive( true );
 
 			_sprite.color = Color.clear;
@@ -21,6 +22,7 @@ namespace SOLNEVO
 
 		public void FadeIn( float time, float delay = 0, bool hideUI = true, Action callback = null )
 		{
+			_sprite.DOKill( true );
 			_sprite.gameObject.SetActive( true );
 			
 			_sprite.color = Color.black;
