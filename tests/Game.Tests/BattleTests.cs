@@ -284,6 +284,29 @@ public class BattleTests
         Assert.True(Groups(Player.Red).SelectMany(All).Min(s => Distance(s.Position, enemyArchers.Position)) <= 3);
         Assert.True(Groups(Player.Red).Sum(Health) <= before - 20);
         AssertNoExceptions();
+
+        // With no enemy left the AI has no task.
+        foreach (var squad in Groups(Player.Red).SelectMany(All)) squad.Enabled = false;
+        var ai = new TacticalAIController(Save.TacticalMap, Player.Blue);
+        ai.PrepareTaskQueue();
+        Assert.Null(ai.GetNextTask());
+    }
+
+    [Fact]
+    public void GroupReachesWhatAnyOfItsSquadsReaches()
+    {
+        EnterBattle();
+        HexCreatureSquadModel swordsmen = Group(Player.Red, "Swordsman"), enemy = Group(Player.Blue, "Swordsman");
+        // The enemy is five tiles from the first squad, within its reach and attack, and six from the second.
+        Arrange((swordsmen, new[] { V(2, 5), V(2, 6) }), (Group(Player.Red, "Knight"), new[] { V(8, 7) }), (Group(Player.Red, "Archer"), new[] { V(7, 7) }),
+            (enemy, new[] { V(2, 0) }), (Group(Player.Blue, "Archer"), new[] { V(8, 0) }));
+        var health = Health(enemy);
+        Click(swordsmen.Position);
+        Click(enemy.Position);
+        WaitForRed();
+        Assert.True(Health(enemy) < health);
+        Assert.Equal(1, All(swordsmen).Min(s => Distance(s.Position, enemy.Position)));
+        AssertNoExceptions();
     }
 
     [Fact]

@@ -79,6 +79,10 @@ public class MapRulesTests
         PathfindingHelper.FindArea(new(0, 0), 10, new[] { false, false, false, true, false, false }, Costs, new int[6], Size, area);
         Assert.Equal(new[] { new Vector2Int(1, 0), new Vector2Int(1, 1), new Vector2Int(2, 0) },
             area.OrderBy(p => p.x).ThenBy(p => p.y));
+
+        // A unit can move when any neighbour is within its cost, as in the area: (0,1) costs 1 though (1,0) costs 9.
+        Assert.True(PathfindingHelper.CanMove(new(0, 0), 1, Costs, Size));
+        Assert.False(PathfindingHelper.CanMove(new(0, 0), 0, Costs, Size));
     }
 
     [Fact]

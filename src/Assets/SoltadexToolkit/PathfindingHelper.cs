@@ -227,8 +227,7 @@ namespace SOLNEVO
             Vector2Int axialStart = HexHelper.OddToAxial(oddStart);
 
             int index = oddStart.y * mapSize.x + oddStart.x;
-            int cost = movementCostMask[index];
-            bool isMoveable = cost < maxCost;
+            bool isMoveable = false;
 
             for (int i = 0; i < 6; i++)
             {
@@ -237,12 +236,12 @@ namespace SOLNEVO
                 if (next.x < 0 || next.y < 0 || next.x >= mapSize.x || next.y >= mapSize.y)
                     continue;
 
-                if (!isMoveable)
+                if (isMoveable)
                     break;
 
                 index = next.y * mapSize.x + next.x;
 
-                isMoveable = movementCostMask[index] + cost < maxCost;
+                isMoveable = movementCostMask[index] <= maxCost;
             }
 
             return isMoveable;

@@ -436,7 +436,6 @@ namespace SOLNEVO.Tactical
 				var path = new List<Vector2Int>();
 				for (int i = 0; i < _placementData.squads.Count; i++)
 				{
-					path.Clear();
 					TacticalGameMediator.Instance.GetReachableBySquadArea(_placementData.squads[i].Id, path, _placementData.oddSquadsPositions);
 					path.Add(_placementData.oddSquadsPositions[i]);
 				}

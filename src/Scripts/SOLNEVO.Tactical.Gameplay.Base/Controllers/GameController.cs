@@ -183,6 +183,10 @@ namespace SOLNEVO.Tactical
                             for (int j = 0, missingUnits = averageSquadCount - unitsInSquadCount[i]; j < missingUnits; j++)
                             {
                                 var firstDeadUnitIndex = GetFirstDeadUnitIndex(currentSquad);
+                                if (firstDeadUnitIndex < 0)
+                                {
+                                    break;
+                                }
 
                                 for (int k = 0; k < _allSquads.Count; k++)
                                 {

@@ -18,7 +18,7 @@ namespace SOLNEVO.Tactical {
             var sortedSquads = new List<(HexCreatureSquadModel, int)>();
             foreach(var squad in squads) {
                 var self = HexHelper.OddToAxial(squad.Position);
-                sortedSquads.Add(enemies.Select(s => (squad, HexHelper.AxialDistance(HexHelper.OddToAxial(s.Position), self))).OrderBy(s => s.Item2).FirstOrDefault());
+                sortedSquads.AddRange(enemies.Select(s => (squad, HexHelper.AxialDistance(HexHelper.OddToAxial(s.Position), self))).OrderBy(s => s.Item2).Take(1));
             }
             foreach(var squad in sortedSquads.OrderBy(s => s.Item2)) {
                 _squadQueue.Enqueue(squad.Item1);
