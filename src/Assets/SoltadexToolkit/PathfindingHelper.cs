@@ -169,10 +169,11 @@ namespace SOLNEVO
                     {
                         if (!costSoFar.ContainsKey(next) || newCost < costSoFar[next])
                         {
+                            if (!costSoFar.ContainsKey(next))
+                                result.Add(oddNext);
+
                             costSoFar[next] = newCost;
                             queue.Enqueue(next);
-
-                            result.Add(oddNext);
                         }
                     }
                 }

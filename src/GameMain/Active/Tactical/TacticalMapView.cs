@@ -1501,7 +1501,7 @@ namespace SOLNEVO.Tactical
 			InputLock.Lock(LOCK);
 			_locker.Lock(LOCK);
 			Vector3 position = new Vector3(worldPosition.x, worldPosition.y, _camera.transform.position.z);
-			float time = (position - _camera.transform.position).magnitude * Time.deltaTime * Preferences.MapScrollingSpeed;
+			float time = (position - _camera.transform.position).magnitude / Preferences.MapScrollingSpeed;
 			_camera.transform.DOMove(position, time).OnComplete(() =>
 			{
 				_locker.Unlock(LOCK);

@@ -536,7 +536,7 @@ namespace SOLNEVO.Tactical
                         }
 
                         paths.Add((squad, path));
-                        squad.StepsMoved += path.Count;
+                        squad.StepsMoved += path.Count - 1;
                     }
                 }
 
