@@ -436,7 +436,6 @@ namespace SOLNEVO.Tactical
 				var path = new List<Vector2Int>();
 				for (int i = 0; i < _placementData.squads.Count; i++)
 				{
-					path.Clear();
 					TacticalGameMediator.Instance.GetReachableBySquadArea(_placementData.squads[i].Id, path, _placementData.oddSquadsPositions);
 					path.Add(_placementData.oddSquadsPositions[i]);
 				}
@@ -1503,7 +1502,7 @@ namespace SOLNEVO.Tactical
 			InputLock.Lock(LOCK);
 			_locker.Lock(LOCK);
 			Vector3 position = new Vector3(worldPosition.x, worldPosition.y, _camera.transform.position.z);
-			float time = (position - _camera.transform.position).magnitude * Time.deltaTime * Preferences.MapScrollingSpeed;
+			float time = (position - _camera.transform.position).magnitude / Preferences.MapScrollingSpeed;
 			_camera.transform.DOMove(position, time).OnComplete(() =>
 			{
 				_locker.Unlock(LOCK);

@@ -183,6 +183,10 @@ namespace SOLNEVO.Tactical
                             for (int j = 0, missingUnits = averageSquadCount - unitsInSquadCount[i]; j < missingUnits; j++)
                             {
                                 var firstDeadUnitIndex = GetFirstDeadUnitIndex(currentSquad);
+                                if (firstDeadUnitIndex < 0)
+                                {
+                                    break;
+                                }
 
                                 for (int k = 0; k < _allSquads.Count; k++)
                                 {
@@ -532,7 +536,7 @@ namespace SOLNEVO.Tactical
                         }
 
                         paths.Add((squad, path));
-                        squad.StepsMoved += path.Count;
+                        squad.StepsMoved += path.Count - 1;
                     }
                 }
 
