@@ -227,7 +227,7 @@ namespace SOLNEVO
         {
             Vector2Int axialStart = HexHelper.OddToAxial(oddStart);
 
-            int index = oddStart.y * mapSize.x + oddStart.x;
+            int index;
             bool isMoveable = false;
 
             for (int i = 0; i < 6; i++)
