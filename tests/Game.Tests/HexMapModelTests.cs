@@ -50,7 +50,7 @@ public class HexMapModelTests
         Assert.Equal(new Vector2(0.25f, 0), map.GetObject(objectId).Offset);
         map.MoveEntity(new Vector2Int(3, 1), Vector2.zero, creatureId);
         map.RefreshInteractionMask();
-        Assert.Equal(HexObjectMaskHelper.GetDefaultTileData(3), map.GetInteractionMask(3, 1));
+        Assert.Equal(HexObjectMaskHelper.GetDefaultTileData((int)HexObjectMask.BlockVisitable), map.GetInteractionMask(3, 1));
 
         map.RemoveEntity(zoneId);
         Assert.Null(map.GetEntity(zoneId));

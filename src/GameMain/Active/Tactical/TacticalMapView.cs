@@ -225,7 +225,7 @@ namespace SOLNEVO.Tactical
 						
 						SpriteRenderer projectile = SpriteRendererPool.Get();
 						projectile.sprite = rangedCreature.Projectile;
-						projectile.sortingOrder = 15;
+						projectile.sortingOrder = SortingOrder.PROJECTILE;
 						projectile.transform.position = start;
 						projectiles.Add(projectile);
 						Transform projectileTransform = projectile.transform;
@@ -458,7 +458,7 @@ namespace SOLNEVO.Tactical
 					Sprite sprite = HexDatabase.Instance.Mask.GetSelectionSprite();
 					foreach (var i in _placementData.oddReachableArea)
 					{
-						ImmediateSpriteRenderer.DrawSprite(HexHelper.GetTilePosition(i), sprite, 30, _view.TerrainView.GetTerrain(i).SelectionTint);
+						ImmediateSpriteRenderer.DrawSprite(HexHelper.GetTilePosition(i), sprite, SortingOrder.PATH, _view.TerrainView.GetTerrain(i).SelectionTint);
 					}
 				}
 			}
@@ -620,7 +620,7 @@ namespace SOLNEVO.Tactical
 											{
 												if (x + y + z == 0)
 												{
-													ImmediateSpriteRenderer.DrawSprite(HexHelper.GetTilePosition(HexHelper.CubeToOdd(cube + new Vector3Int(x, y, z))), sprite, 30, Color.green);
+													ImmediateSpriteRenderer.DrawSprite(HexHelper.GetTilePosition(HexHelper.CubeToOdd(cube + new Vector3Int(x, y, z))), sprite, SortingOrder.PATH, Color.green);
 												}
 											}	
 										}	
@@ -647,12 +647,12 @@ namespace SOLNEVO.Tactical
 								}
 							}
 							
-							ImmediateSpriteRenderer.DrawSprite(position, drawMelee ? _view._greenAttack : drawRanged ? _view._greenShoot : (drawAOE ? _view._greenHalfShoot : _view._redShoot), 100);
+							ImmediateSpriteRenderer.DrawSprite(position, drawMelee ? _view._greenAttack : drawRanged ? _view._greenShoot : (drawAOE ? _view._greenHalfShoot : _view._redShoot), SortingOrder.CURSOR);
 						}
 						else
 						{
 							bool canMove = FindNearbyAttackPositions(gridPosition, content.Id);
-							ImmediateSpriteRenderer.DrawSprite(position, canMove ? _view._greenAttack : _view._redAttack, 100);
+							ImmediateSpriteRenderer.DrawSprite(position, canMove ? _view._greenAttack : _view._redAttack, SortingOrder.CURSOR);
 							if (canMove && ControlHandler.Instance.WasLeftClicked && ClickCooldown.TryClick(1))
 							{
 								for (int i = 0; i < _oddResults.Length; i++)
@@ -704,11 +704,11 @@ namespace SOLNEVO.Tactical
 								{
 									attackDirectionSprite = _view._greenDot;
 								}
-								ImmediateSpriteRenderer.DrawSprite(HexHelper.GetTilePosition(_oddResults[i]), attackDirectionSprite, 30);
+								ImmediateSpriteRenderer.DrawSprite(HexHelper.GetTilePosition(_oddResults[i]), attackDirectionSprite, SortingOrder.PATH);
 							}
 							else
 							{
-								ImmediateSpriteRenderer.DrawSprite(HexHelper.GetTilePosition(_oddResults[i]), _view._greenDot, 30);
+								ImmediateSpriteRenderer.DrawSprite(HexHelper.GetTilePosition(_oddResults[i]), _view._greenDot, SortingOrder.PATH);
 							}
 						}
 					}
@@ -1071,7 +1071,7 @@ namespace SOLNEVO.Tactical
 						{
 							attackDirectionSprite = _view._greenDot;
 						}
-						ImmediateSpriteRenderer.DrawSprite(HexHelper.GetTilePosition(kvp.Value), attackDirectionSprite, 30);
+						ImmediateSpriteRenderer.DrawSprite(HexHelper.GetTilePosition(kvp.Value), attackDirectionSprite, SortingOrder.PATH);
 					}
 
 					if (ControlHandler.Instance.IsEndingDragging)
@@ -1167,7 +1167,7 @@ namespace SOLNEVO.Tactical
 					
 					foreach (KeyValuePair<ulong, Vector2Int> kvp in _placementData.oddTargets)
 					{
-						ImmediateSpriteRenderer.DrawSprite(HexHelper.GetTilePosition(kvp.Value), _view._greenDot, 30);
+						ImmediateSpriteRenderer.DrawSprite(HexHelper.GetTilePosition(kvp.Value), _view._greenDot, SortingOrder.PATH);
 					}
 
 					if (ControlHandler.Instance.IsEndingDragging)

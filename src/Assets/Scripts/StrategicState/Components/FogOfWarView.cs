@@ -70,7 +70,7 @@ namespace SOLNEVO.Strategic
                 _renderer = gameObject.AddComponent<MeshRenderer>();
                 _renderer.hideFlags = HideFlags.DontSave | HideFlags.HideInInspector;
                 _renderer.sharedMaterial = _material;
-                _renderer.sortingOrder = 50;
+                _renderer.sortingOrder = SortingOrder.FOG_OF_WAR;
                 _meshFilter = gameObject.AddComponent<MeshFilter>();
                 _meshFilter.hideFlags = HideFlags.DontSave | HideFlags.HideInInspector;
                 _mesh = new Mesh();

@@ -21,7 +21,7 @@ namespace SOLNEVO
 
         private void Awake() {
             _defaultMaterial = _renderer.sharedMaterial;
-            _renderer.sortingOrder = 5;
+            _renderer.sortingOrder = SortingOrder.ENTITY;
         }
 
         public void SetSelectionState(SquadSelectionState state) {

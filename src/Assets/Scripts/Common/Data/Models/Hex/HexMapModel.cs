@@ -163,7 +163,7 @@ namespace SOLNEVO
                 if (IsInBounds(creature.Position))
                 {
                     var index = creature.Position.y * _width + creature.Position.x;
-                    _interactionMask[index] = HexObjectMaskHelper.GetDefaultTileData(3);
+                    _interactionMask[index] = HexObjectMaskHelper.GetDefaultTileData((int)HexObjectMask.BlockVisitable);
                 }
             }
         }
