@@ -580,7 +580,7 @@ namespace SOLNEVO.Tactical
 					}
 					var (content, gridPosition) = _content;
 					bool isEnemy = content.Type == HexContent.ContentType.CreatureSquad && content.Player != TacticalGameMediator.Instance.SelfPlayer;
-					HoverSquads(isEnemy ? (ulong)content.Id : 0);
+					HoverSquads(isEnemy ? content.Id : 0);
 
 					if (isEnemy)
 					{
@@ -1018,7 +1018,7 @@ namespace SOLNEVO.Tactical
 
 			private bool IsPositionAndTargetDifferent()
 			{
-				foreach (HexCreatureSquadModel squad in _placementData.squads)
+				foreach (ICreatureSquadModelForView squad in _placementData.squads)
 				{
 					if (!_placementData.oddTargets.Values.Contains(squad.Position))
 					{
