@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests;
 
-// Issue 6: battles started from the story map, played with the mouse against the AI.
+// Battles started from the story map, played with the mouse against the AI.
 public class BattleTests
 {
     private static readonly List<string> Messages = new();
