@@ -22,8 +22,8 @@ namespace SOLNEVO
 
             int indexOffset = _positions.Count;
             for (int i = 0; i < tmpVertices.Length; i++) {
-                Vector3 scaledVertex = tmpVertices[i];
-                _positions.Add(position + scaledVertex);
+                Vector3 vertex = tmpVertices[i];
+                _positions.Add(position + vertex);
                 _uvs.Add(tmpUvs[i]);
             }
             for (int i = 0; i < tmpIndicies.Length; i++) {

@@ -157,8 +157,8 @@ namespace SOLNEVO.Strategic
 				var cursorWorldPosition = GetCursorWorldPosition();
 				(HexContent content, Vector2Int position) = GetContent(cursorWorldPosition);
 				
-				IHeroModelForView hEro = StrategicGameMediator.Instance.TrySelectHero(position);
-				if (hEro == null || hEro == _selectedHero)
+				IHeroModelForView hero = StrategicGameMediator.Instance.TrySelectHero(position);
+				if (hero == null || hero == _selectedHero)
 				{
 					var reachable = false;
 					if (_reachableArea.Contains(position) || (content.Type == HexContent.ContentType.Interactable && _hoveredReachableObject != null && content.Id == _hoveredReachableObject.Id))
@@ -188,9 +188,9 @@ namespace SOLNEVO.Strategic
 					{
 						if (ControlHandler.Instance.WasLeftClicked && ClickCooldown.TryClick())
 						{
-							if (hEro != null && hEro != _selectedHero)
+							if (hero != null && hero != _selectedHero)
 							{
-								SelectHero(hEro);
+								SelectHero(hero);
 							}
 							else
 							{
@@ -578,11 +578,11 @@ namespace SOLNEVO.Strategic
 				ImmediateSpriteRenderer.DrawSprite(HexHelper.GetTilePosition(position), sprite, 3, _terrain.GetTerrain(position).SelectionTint);
 			}
 
-			var (_, position2) = GetContent(GetCursorWorldPosition());
+			var (_, cursorPosition) = GetContent(GetCursorWorldPosition());
 			IObjectModelForView objectForView = null;
 			foreach (var reachableObject in _reachableObjects)
 			{
-				if (reachableObject.Position == position2)
+				if (reachableObject.Position == cursorPosition)
 				{
 					objectForView = reachableObject;
 					break;

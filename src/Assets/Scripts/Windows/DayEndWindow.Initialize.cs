@@ -16,7 +16,7 @@ namespace SOLNEVO.Strategic
 			_dayLabel.RefreshString();
 			_canvasGroup.alpha = 0f;
 			DOVirtual.Float(0f, 1f, FADE_TIME, a => _canvasGroup.alpha = a).OnComplete(() =>
-				DOVirtual.Float(1f, 0f, FADE_TIME, a => _canvasGroup.alpha = a).SetDelay(SHOW_TIME).OnComplete(ev));
+				DOVirtual.Float(1f, 0f, FADE_TIME, a => _canvasGroup.alpha = a).SetDelay(SHOW_TIME).OnComplete(Close));
 		}
 	}
 }

@@ -21,7 +21,7 @@ namespace SOLNEVO.Strategic
 			window.Initialize(day, callback);
 		}
 
-		private void ev()
+		private void Close()
 		{
 			Destroy(gameObject);
 			_callback?.Invoke();

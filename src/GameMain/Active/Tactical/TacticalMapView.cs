@@ -1205,10 +1205,10 @@ namespace SOLNEVO.Tactical
 				List<Vector2Int> newReachableArea = new List<Vector2Int>();
 				foreach (Vector2Int oddTarget in _placementData.oddTargets.Values)
 				{
-					var axialAttackedSquad = HexHelper.OddToAxial(oddTarget);
+					var axialTarget = HexHelper.OddToAxial(oddTarget);
 					for (int i = 0; i < 6; i++)
 					{
-						Vector2Int odd = HexHelper.AxialToOdd(axialAttackedSquad + HexHelper.AXIAL_DIRECTIONS[i]);
+						Vector2Int odd = HexHelper.AxialToOdd(axialTarget + HexHelper.AXIAL_DIRECTIONS[i]);
 						if (_placementData.oddReachableArea.Contains(odd) && !_placementData.oddTargets.Values.Contains(odd))
 						{
 							newReachableArea.Add(odd);
@@ -1280,14 +1280,14 @@ namespace SOLNEVO.Tactical
 
 		private void UpdateSelection()
 		{
-			bool turnLock = TacticalGameMediator.Instance.CurrentPlayer == TacticalGameMediator.Instance.SelfPlayer && !InputLock.IsLock;
-			bool interactable = turnLock && !EventSystem.current.IsPointerOverGameObject();
+			bool canAct = TacticalGameMediator.Instance.CurrentPlayer == TacticalGameMediator.Instance.SelfPlayer && !InputLock.IsLock;
+			bool interactable = canAct && !EventSystem.current.IsPointerOverGameObject();
 			
 			(HexContent content, Vector2Int gridPosition) = GetContent(GetCursorWorldPosition());
 			var wasSelecting = _selectionLogic != null;
 			var isSelf = content.Type == HexContent.ContentType.CreatureSquad && content.Player == TacticalGameMediator.Instance.SelfPlayer;
 			var isSelected = _selectionLogic != null && _selectionLogic.IsSelected(content.Id);
-			if (turnLock && wasSelecting && (!isSelf || isSelected))
+			if (canAct && wasSelecting && (!isSelf || isSelected))
 			{
 				_selectionLogic.Update(interactable);
 				if (_selectionLogic == null)

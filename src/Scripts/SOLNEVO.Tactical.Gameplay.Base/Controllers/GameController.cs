@@ -337,11 +337,11 @@ namespace SOLNEVO.Tactical
                     var targetSquads = new List<HexCreatureSquadModel>();
                     SquadHelper.GetAllSquads(moveTask.SquadId, context.MapData.Map, squads);
                     SquadHelper.GetAllSquads(moveTask.TargetSquadId, context.MapData.Map, targetSquads);
-                    var targetPositions = squads.Select(s => s.Position).ToList();
+                    var squadPositions = squads.Select(s => s.Position).ToList();
                     var squadsPostionsMap = new Dictionary<ulong, Vector2Int>();
 
                     var targetPosition = context.MapData.Map.GetEntity(moveTask.TargetSquadId).Position;
-                    var blockingTiles = new List<Vector2Int>(targetPositions);
+                    var blockingTiles = new List<Vector2Int>(squadPositions);
                     blockingTiles.Add(targetPosition);
                     var squadStats = HexDatabase.Instance.GetCreature(squads[0].Uid);
                     var path = PathfindingHelper.FindPath(squads[0].Position, targetPosition, context.MapData.ObstacleMask, context.MapData.MovementCostMask, context.MapData.Map.InteractionMask, context.MapData.Map.Size, blockingTiles);
@@ -350,7 +350,7 @@ namespace SOLNEVO.Tactical
                     {
                         for (int i = 1; i < path.Count; i++)
                         {
-                            if ((context.MapData.IsEmpty(path[i].pos) || targetPositions.Contains(path[i].pos)) && path[i].cost <= squadStats.StepsPerTurn)
+                            if ((context.MapData.IsEmpty(path[i].pos) || squadPositions.Contains(path[i].pos)) && path[i].cost <= squadStats.StepsPerTurn)
                             {
                                 continue;
                             }

@@ -294,7 +294,7 @@ namespace SOLNEVO
 
         public HexEntityModel GetEntity(ulong id)
         {
-            return _entitiesDict.TryGetValue(id, out var final) ? final : null;
+            return _entitiesDict.TryGetValue(id, out var entity) ? entity : null;
         }
 
         public bool CanPlaceObject(Vector2Int position) => position is { x: >= 0, y: >= 0 };

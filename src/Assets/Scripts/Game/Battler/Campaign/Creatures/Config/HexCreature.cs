@@ -37,10 +37,10 @@ namespace SOLNEVO
 
         public HexEntityView GetView(Transform parent, bool isStrategic)
         {            
-            HexEntityView heroView = (HexEntityView) Instantiate(isStrategic ? (Object) _strategicMapPrefab : _tacticalMapPrefab);
-            heroView.transform.SetParent(parent, false);
+            HexEntityView view = (HexEntityView) Instantiate(isStrategic ? (Object) _strategicMapPrefab : _tacticalMapPrefab);
+            view.transform.SetParent(parent, false);
             
-            return heroView;
+            return view;
         }
         
         // --- Strategic view
